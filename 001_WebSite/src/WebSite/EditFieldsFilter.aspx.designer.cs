@@ -1,0 +1,8 @@
+namespace WebSite
+{
+    public partial class EditFieldsFilter
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlHead Head1;
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+    }
+}
