@@ -2,6 +2,7 @@ using BSDAL;
 using BSDAL.common;
 using BSDAL.entities;
 using Flee.PublicTypes;
+using Lantalio.MobileIntegration.objects;
 using log4net;
 using log4net.Config;
 using Newtonsoft.Json;

@@ -1,3 +1,4 @@
+using Lantalio.MobileIntegration.objects;
 using WebSite.WebAPI;
 
 namespace Lantalio.MobileIntegration

@@ -1,6 +1,5 @@
 using BSDAL;
 using BSDAL.entities;
-using BSDAL.MyTicket;
 using Lantalio.MobileIntegration.objects;
 using log4net;
 using Newtonsoft.Json;
