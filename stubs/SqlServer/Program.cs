@@ -191,9 +191,10 @@ class Session
 
     void BVarChar(string s) { w.Write((byte)s.Length); w.Write(Encoding.Unicode.GetBytes(s)); }
 
-    void Done(byte token, ushort status, long count)
+    // curCmd 0xC1 (SELECT) for a result set; SqlClient counts rows affected only for other commands
+    void Done(byte token, ushort status, long count, ushort curCmd = 0)
     {
-        w.Write(token); w.Write(status); w.Write((ushort)0xC1); w.Write(count);
+        w.Write(token); w.Write(status); w.Write(curCmd); w.Write(count);
     }
 
     void EnvChange(byte type, byte[] newValue, byte[] oldValue)
@@ -470,7 +471,7 @@ class Session
             w.Write((byte)0xD1);
             for (int i = 0; i < row.Length; i++) Cell(kinds[i], scales[i], row[i] == DBNull.Value ? null : row[i]);
         }
-        Done(done, 0x11, rows.Count);
+        Done(done, 0x11, rows.Count, 0xC1);
     }
 
     void Cell(Kind k, int scale, object v)

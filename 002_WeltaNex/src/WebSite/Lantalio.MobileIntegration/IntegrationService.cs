@@ -294,10 +294,6 @@ namespace Lantalio.MobileIntegration
                 m.Subject = subject;
                 m.Body = body;
                 SmtpClient sc = new SmtpClient();
-                sc.EnableSsl = true;
-                sc.Host = "smtp.gmail.com";
-                sc.Port = 587;
-                sc.Credentials = new NetworkCredential("alerts@company.example", "<SMTP_PASSWORD>");
                 sc.Send(m);
             }
             catch (Exception ex)
@@ -626,7 +622,7 @@ namespace Lantalio.MobileIntegration
                     Directory.CreateDirectory(customerDirectoryPath);
                 }
 
-                string uploadPath = string.Format("{0}\\{1}", customerDirectoryPath, recordId);
+                string uploadPath = Path.Combine(customerDirectoryPath, recordId.ToString());
                 if (!Directory.Exists(uploadPath))
                 {
                     Directory.CreateDirectory(uploadPath);
@@ -646,7 +642,7 @@ namespace Lantalio.MobileIntegration
 
                 MemoryStream ms = new MemoryStream(imageBytes);
                 Image image = Image.FromStream(ms);
-                image.Save(string.Format("{0}\\{1}", uploadPath, imageName), (imageFileType.ToUpper() == "PNG" ? ImageFormat.Png : ImageFormat.Jpeg));
+                image.Save(Path.Combine(uploadPath, imageName), (imageFileType.ToUpper() == "PNG" ? ImageFormat.Png : ImageFormat.Jpeg));
 
                 errorMessage = string.Empty;
 
