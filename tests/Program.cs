@@ -18,7 +18,7 @@ public class Site
     public static readonly string Root = FindRoot();
     public readonly string Db = "bsc_t" + DateTime.Now.Ticks;
     public readonly string Files;
-    public int CustomerID, AdminID, AdminBSUserID, PlainUserID;
+    public int CustomerID, AdminID, PlainUserID;
     public readonly HttpClient Http = new HttpClient { BaseAddress = new Uri(Url), Timeout = TimeSpan.FromSeconds(120) };
 
     static string FindRoot()
@@ -36,11 +36,16 @@ public class Site
         int User(string email, string name, bool admin) => Id("bs_Base", "INSERT INTO ctUser (CustomerID, Email, UserName, Password, Phone, IsCustomerAdmin) VALUES (@p0, @p1, @p2, 'pw', '+10000', @p3); SELECT SCOPE_IDENTITY()", CustomerID, email, name, admin);
         AdminID = User(Db + "@admin.example", "mob", true);
         PlainUserID = User(Db + "@user.example", "add", false);
-        AdminBSUserID = Id("bs_Base", "INSERT INTO tblBSUser (UserID, CustomerID, SignatureTyped) VALUES (@p0, @p1, 'J. Smith'); SELECT SCOPE_IDENTITY()", AdminID, CustomerID);
+        // UserSignature/{ID} and signature/{ID} meet when the user's IDs agree
+        Exec("bs_Base", "UPDATE ctUser SET BSID = ID WHERE ID = @p0; INSERT INTO tblBSUser (ID, UserID, CustomerID, SignatureTyped) VALUES (@p0, @p0, @p1, 'J. Smith')", AdminID, CustomerID);
+        Exec("bs_Base", "INSERT INTO ctUser (Email, UserName, Password, Phone) SELECT 'bsadmin@admin.example', 'bsadmin', 'pw', '+10001' WHERE NOT EXISTS (SELECT 1 FROM ctUser WHERE Email = 'bsadmin@admin.example')");
+        Exec("bs_Base", "INSERT INTO tblGroup (CustomerID, Name) VALUES (@p0, 'Drivers'), (@p0, 'Office')", CustomerID);
         Exec(Db, @"CREATE TABLE c_Task (ID int IDENTITY(1,1) PRIMARY KEY, Name nvarchar(50), Code nvarchar(10), StartTime nvarchar(5), EndTime nvarchar(5), Hours nvarchar(20), Photo nvarchar(max));
             CREATE TABLE c_TaskNote (ID int IDENTITY(1,1) PRIMARY KEY, TaskID int REFERENCES c_Task(ID), Note nvarchar(100));
             INSERT INTO tblModule (BSModuleID, Module, Description, ModuleTable, GridRowNum, DefaultSortColumn, DefaultSortOrder) VALUES (101, 'Tasks', 'Task list', 'c_Task', 2, 'Name', 'asc');
             INSERT INTO tblModule (BSModuleID, Module, Description, ModuleTable) VALUES (102, 'Jobs', 'Jobs', 'c_Job');
+            INSERT INTO tblModule (BSModuleID, Module, Description, ModuleTable) VALUES (103, 'Notes', 'Task notes', 'c_TaskNote');
+            INSERT INTO tblModuleField (ModuleID, FieldName, FieldHeaderText, FieldOrder) VALUES (3, 'ID', 'ID', 0), (3, 'TaskID', 'Task', 1), (3, 'Note', 'Note', 2), (3, 'Author', 'Author', 3);
             INSERT INTO tblModuleField (ModuleID, FieldName, FieldHeaderText, FieldType, IsRequired, MaxLength, IsFilter, IsGrid, EditMOB, FieldOrder, Width) VALUES (1, 'Name', 'Task name', 'text', 1, 20, 1, 1, 1, 1, 150);
             INSERT INTO tblModuleField (ModuleID, FieldName, FieldHeaderText, FieldType, IsUnique, IsGrid, EditMOB, FieldOrder) VALUES (1, 'Code', 'Code', 'text', 1, 1, 1, 2);
             INSERT INTO tblModuleField (ModuleID, FieldName, FieldHeaderText, FieldType, EditMOB, FieldOrder) VALUES (1, 'StartTime', 'Start', 'text', 1, 3), (1, 'EndTime', 'End', 'text', 1, 4), (1, 'Photo', 'Photo', 'image', 1, 6);
@@ -51,7 +56,7 @@ public class Site
             INSERT INTO c_Task (Name, Code) VALUES ('Paint wall', 'P1'), ('Fix door', 'F1'), ('Clean floor', 'C1');
             INSERT INTO c_TaskNote (TaskID, Note) VALUES (1, 'Two coats');
             INSERT INTO c_Job (JobNo) VALUES ('J-1');", null);
-        Exec(Db, "INSERT INTO tblModuleAccess (ModuleID, UserID, AccessLevel) VALUES (1, @p0, 3), (2, @p0, 3), (1, @p1, 2)", AdminID, PlainUserID);
+        Exec(Db, "INSERT INTO tblModuleAccess (ModuleID, UserID, AccessLevel) VALUES (1, @p0, 3), (2, @p0, 3), (3, @p0, 3), (1, @p1, 2)", AdminID, PlainUserID);
     }
 
     bool Answers()

@@ -35,7 +35,7 @@ namespace BSDAL
     public class ctUser
     {
         public int ID { get; set; }
-        public int? BSID { get; set; }
+        public int BSID { get; set; }
         public int? CustomerID { get; set; }
         public string Email { get; set; }
         public string UserName { get; set; }
