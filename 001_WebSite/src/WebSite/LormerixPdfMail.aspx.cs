@@ -13,8 +13,6 @@ using PDF;
 using iTextSharp.text.pdf;
 
 
-using iTextSharp.text;
-using iTextSharp.text.xml;
 
 namespace WebSite
 {
@@ -46,9 +44,9 @@ namespace WebSite
                 var quoteFile = GeneratePDF(int.Parse(Request.QueryString["ID"]), "quote");
                 var vatFile = GeneratePDF(int.Parse(Request.QueryString["ID"]), "vat");
 
-                if (!System.IO.Directory.Exists(System.Web.Hosting.HostingEnvironment.MapPath(string.Format("{0}\\{1}", Config.UploadPath, id))))
+                if (!System.IO.Directory.Exists(System.Web.Hosting.HostingEnvironment.MapPath(string.Format("{0}/{1}", Config.UploadPath, id))))
                 {
-                    System.IO.Directory.CreateDirectory(System.Web.Hosting.HostingEnvironment.MapPath(string.Format("{0}\\{1}", Config.UploadPath, id)));
+                    System.IO.Directory.CreateDirectory(System.Web.Hosting.HostingEnvironment.MapPath(string.Format("{0}/{1}", Config.UploadPath, id)));
                 }
 
                
@@ -117,10 +115,6 @@ namespace WebSite
 
                 // Your SMTP server address
                 SmtpClient smtp = new SmtpClient();
-                smtp.EnableSsl = true;
-                smtp.Host = "smtp.gmail.com";
-                smtp.Port = 587;
-                smtp.Credentials = new NetworkCredential("alerts@mailer.example", "SMTP_PASSWORD_PLACEHOLDER");
 
                 // Send mail!
                 smtp.Send(Msg);
@@ -139,10 +133,6 @@ namespace WebSite
                 // Message body
                 Msg.Body = "Password is: " + password;
                 smtp = new SmtpClient();
-                smtp.EnableSsl = true;
-                smtp.Host = "smtp.gmail.com";
-                smtp.Port = 587;
-                smtp.Credentials = new NetworkCredential("alerts@mailer.example", "SMTP_PASSWORD_PLACEHOLDER");
                 smtp.Send(Msg);
 
                 return true;
