@@ -130,7 +130,7 @@ public class PageTests
         Assert.Contains("value=\"J. Smith\"", html);
         Assert.Contains("<img src='http://127.0.0.1:8080/signature/" + site.AdminID + "' />", html);
         Assert.Empty(b.Get("signature/" + site.AdminID).Content.ReadAsByteArrayAsync().Result);
-        byte[] image = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8DwHwAFBQIAX8jx0gAAAABJRU5ErkJggg==");
+        byte[] image = Convert.FromBase64String(ServiceTests.Png);
         html = b.Post(url, html, new() { ["txtSignatureTyped"] = "Jane Smith", ["btnSave"] = "Save" }, image, "afuSignature").Content.ReadAsStringAsync().Result;
         Assert.Contains("Signature was successfully stored.", html);
         Assert.Contains("value=\"Jane Smith\"", html);

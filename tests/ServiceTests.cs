@@ -107,7 +107,7 @@ public class ServiceTests
         Assert.Equal("Added", site.Scalar(site.Db, "SELECT Name FROM c_Task WHERE ID = @p0", (int)added["RecordId"]));
     }
 
-    const string Png = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8DwHwAFBQIAX8jx0gAAAABJRU5ErkJggg==";
+    public const string Png = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8DwHwAFBQIAX8jx0gAAAABJRU5ErkJggg==";
 
     [Fact]
     public void SaveImage_WritesTheFileAndAppendsItsName()

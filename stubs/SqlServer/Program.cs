@@ -134,7 +134,7 @@ class Session
                     {
                         case 0x12: PreLogin(); break;
                         case 0x10: Login(msg); break;
-                        case 0x01: Execute(Encoding.Unicode.GetString(msg, Headers(msg), msg.Length - Headers(msg)), new Dictionary<string, object>(), false); break;
+                        case 0x01: Execute(Encoding.Unicode.GetString(msg).Substring(Headers(msg) / 2), new Dictionary<string, object>(), false); break;
                         case 0x03: Rpc(msg); break;
                         case 0x0E: Transaction(msg); break;
                         case 0x06: Done(0xFD, 0x20, 0); break;

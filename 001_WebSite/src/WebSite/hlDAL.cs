@@ -32,7 +32,11 @@ namespace WebSite
         /// <summary>SqlClient connection string of the user's customer database.</summary>
         public string ConStringBSForUser(hlLoggedUserBase U)
         {
-            string dbName = (string)DB.Scalar(ConStringBS, "SELECT DBName FROM tblBSCustomers WHERE ID = @p0", U.CustomerID);
+            return ConStringForDB((string)DB.Scalar(ConStringBS, "SELECT DBName FROM tblBSCustomers WHERE ID = @p0", U.CustomerID));
+        }
+
+        string ConStringForDB(string dbName)
+        {
             return new SqlConnectionStringBuilder(ConStringBS) { InitialCatalog = dbName }.ConnectionString;
         }
 
@@ -43,7 +47,7 @@ namespace WebSite
             {
                 Metadata = "res://*/Store.ssdl",
                 Provider = "System.Data.SqlClient",
-                ProviderConnectionString = new SqlConnectionStringBuilder(ConStringBS) { InitialCatalog = dbName }.ConnectionString
+                ProviderConnectionString = ConStringForDB(dbName)
             }.ToString();
         }
 
@@ -88,8 +92,8 @@ namespace WebSite
             return Fields(conString, "AND Tab = @p1", moduleID, tab);
         }
 
-        // WHERE and ORDER BY of a module's rows from the filter and sort asked for; only the module's own fields are used
-        string Where(eModule M, List<eModuleField> fields, string sortField, string sortOrder, List<eModuleField> filterData, List<object> args, out string filterText)
+        // WHERE of a module's rows from the filter asked for; only the module's own fields are used
+        string Where(List<eModuleField> fields, List<eModuleField> filterData, List<object> args, out string filterText)
         {
             var where = new List<string>();
             var text = new List<string>();
@@ -104,9 +108,15 @@ namespace WebSite
                 }
             }
             filterText = string.Join(", ", text);
+            return where.Count > 0 ? " WHERE " + string.Join(" AND ", where) : "";
+        }
+
+        // ORDER BY of a module's rows: the asked field when it is the module's, else the module's default
+        string OrderBy(eModule M, List<eModuleField> fields, string sortField, string sortOrder)
+        {
             string sort = fields.Exists(x => x.FieldName == sortField) ? sortField : (fields.Exists(x => x.FieldName == M.DefaultSortColumn) ? M.DefaultSortColumn : "ID");
             string order = (string.IsNullOrEmpty(sortField) ? M.DefaultSortOrder : sortOrder) ?? "";
-            return (where.Count > 0 ? " WHERE " + string.Join(" AND ", where) : "") + string.Format(" ORDER BY [{0}] {1}", sort, order.Equals("desc", StringComparison.InvariantCultureIgnoreCase) ? "DESC" : "ASC");
+            return string.Format(" ORDER BY [{0}] {1}", sort, order.Equals("desc", StringComparison.InvariantCultureIgnoreCase) ? "DESC" : "ASC");
         }
 
         string Select(List<eModuleField> fields, eModule M)
@@ -124,10 +134,10 @@ namespace WebSite
             List<eModuleField> fields = GetModuleMOBGridFields(M.ConString, U.UserID, M.ID);
             var args = new List<object>();
             string filterText;
-            string where = Where(M, fields, sortField, sortOrder, filterData, args, out filterText);
+            string where = Where(fields, filterData, args, out filterText);
             int rows = numRows ?? M.GridRowNum, pageNo = Math.Max(page ?? 1, 1);
-            int records = Convert.ToInt32(DB.Scalar(M.ConString, "SELECT COUNT(*) FROM [" + M.ModuleTable + "]" + where.Substring(0, where.IndexOf(" ORDER BY")), args.ToArray()));
-            DataTable dt = DB.Query(M.ConString, Select(fields, M) + where + string.Format(" OFFSET {0} ROWS FETCH NEXT {1} ROWS ONLY", (pageNo - 1) * rows, rows), args.ToArray());
+            int records = Convert.ToInt32(DB.Scalar(M.ConString, "SELECT COUNT(*) FROM [" + M.ModuleTable + "]" + where, args.ToArray()));
+            DataTable dt = DB.Query(M.ConString, Select(fields, M) + where + OrderBy(M, fields, sortField, sortOrder) + string.Format(" OFFSET {0} ROWS FETCH NEXT {1} ROWS ONLY", (pageNo - 1) * rows, rows), args.ToArray());
             return new GridResult
             {
                 page = pageNo,
@@ -139,9 +149,9 @@ namespace WebSite
 
         public string LoadPDFExport(string sortField, string sortOrder, List<eModuleField> filterData, eModule module, out string filterText)
         {
-            List<eModuleField> fields = Fields(module.ConString, "AND IsGrid = 1", module.ID);
+            List<eModuleField> fields = GetModuleMOBGridFields(module.ConString, hlLoggedUser.getInstance().UserID, module.ID);
             var args = new List<object>();
-            DataTable dt = DB.Query(module.ConString, Select(fields, module) + Where(module, fields, sortField, sortOrder, filterData, args, out filterText), args.ToArray());
+            DataTable dt = DB.Query(module.ConString, Select(fields, module) + Where(fields, filterData, args, out filterText) + OrderBy(module, fields, sortField, sortOrder), args.ToArray());
             var sb = new StringBuilder("<table class=\"table\"><thead><tr>");
             fields.ForEach(f => sb.AppendFormat("<th>{0}</th>", WebUtility.HtmlEncode(f.FieldHeaderText)));
             sb.Append("</tr></thead><tbody>");
