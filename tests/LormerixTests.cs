@@ -12,6 +12,8 @@ public class LormerixTests
 
     public LormerixTests(Site site) { this.site = site; }
 
+    Browser SignedIn => Browser.As(site.Db + "@admin.example");
+
     int Job(string email, params string[] contacts)
     {
         int user = Random.Shared.Next(1, int.MaxValue);
@@ -35,7 +37,8 @@ public class LormerixTests
     public void Print_DownloadsEachPdfOfTheJob()
     {
         int id = Job("bob@client.example", "site@client.example");
-        var b = new Browser();
+        Assert.Equal("/Login.aspx?ReturnUrl=%2fLormerixPrint.aspx%3fID%3d" + id + "%26type%3dquote", Browser.Location(new Browser().Get("LormerixPrint.aspx?ID=" + id + "&type=quote")));
+        var b = SignedIn;
         string Pdf(string type, string name)
         {
             var r = b.Get("LormerixPrint.aspx?ID=" + id + "&type=" + type);
@@ -64,7 +67,8 @@ public class LormerixTests
     public void PdfMail_SendsTheEncryptedPdfsThenThePassword()
     {
         int id = Job("bob@client.example", "site@client.example");
-        var r = new Browser().Get("LormerixPdfMail.aspx?ID=" + id);
+        Assert.Equal("/Login.aspx?ReturnUrl=%2fLormerixPdfMail.aspx%3fID%3d" + id, Browser.Location(new Browser().Get("LormerixPdfMail.aspx?ID=" + id)));
+        var r = SignedIn.Get("LormerixPdfMail.aspx?ID=" + id);
         Assert.Equal("/jobs?OP=email&res=True", Browser.Location(r));
         string mail = Mail.WaitFor(quoteNo + " - 1 High Street");
         Assert.Contains("site@client.example", mail);
@@ -80,6 +84,6 @@ public class LormerixTests
     public void PdfMail_WithoutAnAddressReportsFailure()
     {
         int id = Job(null);
-        Assert.Equal("/jobs?OP=email&res=False", Browser.Location(new Browser().Get("LormerixPdfMail.aspx?ID=" + id)));
+        Assert.Equal("/jobs?OP=email&res=False", Browser.Location(SignedIn.Get("LormerixPdfMail.aspx?ID=" + id)));
     }
 }

@@ -5,13 +5,32 @@ using Xunit;
 /// <summary>A browser-like client: cookies, no automatic redirects, postbacks with the page's hidden fields.</summary>
 public class Browser
 {
-    readonly HttpClient http = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = false }) { BaseAddress = new Uri(Site.Url) };
+    readonly HttpClient http = new HttpClient(new HttpClientHandler { UseCookies = false, AllowAutoRedirect = false }) { BaseAddress = new Uri(Site.Url) };
+    // by name and path; a path that does not begin with "/" counts as the default path, as in a browser (RFC 6265)
+    readonly Dictionary<(string Name, string Path), string> cookies = new();
+
+    HttpResponseMessage Send(HttpRequestMessage request)
+    {
+        string path = new Uri(http.BaseAddress, request.RequestUri).AbsolutePath;
+        var sent = cookies.Where(c => path.StartsWith(c.Key.Path)).Select(c => c.Key.Name + "=" + c.Value).ToList();
+        if (sent.Count > 0) request.Headers.Add("Cookie", string.Join("; ", sent));
+        var r = http.Send(request);
+        foreach (string set in r.Headers.TryGetValues("Set-Cookie", out var values) ? values : new string[0])
+        {
+            string[] parts = set.Split(';').Select(p => p.Trim()).ToArray();
+            int eq = parts[0].IndexOf('=');
+            string cookiePath = parts.Skip(1).Where(a => a.StartsWith("path=", StringComparison.OrdinalIgnoreCase)).Select(a => a.Substring(5)).FirstOrDefault();
+            if (cookiePath == null || !cookiePath.StartsWith("/")) cookiePath = path.Substring(0, Math.Max(1, path.LastIndexOf('/')));
+            cookies[(parts[0].Substring(0, eq), cookiePath)] = parts[0].Substring(eq + 1);
+        }
+        return r;
+    }
 
     public HttpResponseMessage Get(string url, string host = null)
     {
         var request = new HttpRequestMessage(HttpMethod.Get, url);
         if (host != null) request.Headers.Host = host;
-        return http.Send(request);
+        return Send(request);
     }
 
     public string Page(string url)
@@ -35,7 +54,7 @@ public class Browser
             multipart.Add(new ByteArrayContent(file), fileField, "signature.png");
             content = multipart;
         }
-        return http.PostAsync(url, content).Result;
+        return Send(new HttpRequestMessage(HttpMethod.Post, url) { Content = content });
     }
 
     public static string Location(HttpResponseMessage r) => r.Headers.Location?.ToString();
@@ -80,6 +99,8 @@ public class PageTests
     public void BSAdmin_SignsInWithTheSmsCodeAndSeesCustomers()
     {
         var (b, _) = BSAdminSignIn();
+        Assert.Equal("/Login.aspx?ReturnUrl=%2fBSCustomers.aspx", Browser.Location(b.Get("BSCustomers.aspx")));
+        Assert.Equal("/Login.aspx?ReturnUrl=%2fAssignGroups%2f1", Browser.Location(b.Get("AssignGroups/1")));
         string html = b.Page("SMSVerificationPage.aspx");
         Assert.Contains("images/BSLogo.png", html);
         var r = b.Post("SMSVerificationPage.aspx", html, new() { ["txtVerificationCode"] = LastSmsCode(), ["btnVerify"] = "Verify" });
@@ -96,11 +117,15 @@ public class PageTests
         var (b, _) = BSAdminSignIn();
         var r = b.Post("SMSVerificationPage.aspx", b.Page("SMSVerificationPage.aspx"), new() { ["txtVerificationCode"] = "000000x", ["btnVerify"] = "Verify" });
         Assert.Equal("/Login.aspx?BSAVCFailed=1", Browser.Location(r));
+        Assert.Equal("/Login.aspx?ReturnUrl=%2fBSCustomers.aspx", Browser.Location(b.Get("BSCustomers.aspx")));
         var plain = Browser.As(Admin);
         Assert.Equal("/Login.aspx", Browser.Location(plain.Get("SMSVerificationPage.aspx")));
         Assert.Equal("/Login.aspx", Browser.Location(plain.Get("BSCustomers.aspx")));
         Assert.Contains("Wrong email or password.", new Browser().Post("Login.aspx", new Browser().Page("Login.aspx"), new() { ["txtEmail"] = Admin, ["txtPassword"] = "bad", ["btnLogin"] = "Sign in" }).Content.ReadAsStringAsync().Result);
-        Assert.Equal("/Login.aspx", Browser.Location(new Browser().Get("AssignGroups/1")));
+        var anonymous = new Browser();
+        Assert.Equal("/Login.aspx?ReturnUrl=%2fAssignGroups%2f1", Browser.Location(anonymous.Get("AssignGroups/1")));
+        string login = "Login.aspx?ReturnUrl=%2fAssignGroups%2f1";
+        Assert.Equal("/AssignGroups/1", Browser.Location(anonymous.Post(login, anonymous.Page(login), new() { ["txtEmail"] = Admin, ["txtPassword"] = "pw", ["btnLogin"] = "Sign in" })));
     }
 
     [Fact]
