@@ -59,8 +59,8 @@ public class Browser
 
     public static string Location(HttpResponseMessage r) => r.Headers.Location?.ToString();
 
-    public HttpResponseMessage SignIn(string email) =>
-        Post("Login.aspx", Page("Login.aspx"), new() { ["txtEmail"] = email, ["txtPassword"] = "pw", ["btnLogin"] = "Sign in" });
+    public HttpResponseMessage SignIn(string email, string login = "Login.aspx") =>
+        Post(login, Page(login), new() { ["txtEmail"] = email, ["txtPassword"] = "pw", ["btnLogin"] = "Sign in" });
 
     public static Browser As(string email)
     {
@@ -124,8 +124,7 @@ public class PageTests
         Assert.Contains("Wrong email or password.", new Browser().Post("Login.aspx", new Browser().Page("Login.aspx"), new() { ["txtEmail"] = Admin, ["txtPassword"] = "bad", ["btnLogin"] = "Sign in" }).Content.ReadAsStringAsync().Result);
         var anonymous = new Browser();
         Assert.Equal("/Login.aspx?ReturnUrl=%2fAssignGroups%2f1", Browser.Location(anonymous.Get("AssignGroups/1")));
-        string login = "Login.aspx?ReturnUrl=%2fAssignGroups%2f1";
-        Assert.Equal("/AssignGroups/1", Browser.Location(anonymous.Post(login, anonymous.Page(login), new() { ["txtEmail"] = Admin, ["txtPassword"] = "pw", ["btnLogin"] = "Sign in" })));
+        Assert.Equal("/AssignGroups/1", Browser.Location(anonymous.SignIn(Admin, "Login.aspx?ReturnUrl=%2fAssignGroups%2f1")));
     }
 
     [Fact]
