@@ -39,9 +39,9 @@ public class LormerixTests
         int id = Job("bob@client.example", "site@client.example");
         Assert.Equal("/Login.aspx?ReturnUrl=%2fLormerixPrint.aspx%3fID%3d" + id + "%26type%3dquote", Browser.Location(new Browser().Get("LormerixPrint.aspx?ID=" + id + "&type=quote")));
         var b = SignedIn;
-        string Pdf(string type, string name)
+        string Pdf(string type, string name, Browser other = null)
         {
-            var r = b.Get("LormerixPrint.aspx?ID=" + id + "&type=" + type);
+            var r = (other ?? b).Get("LormerixPrint.aspx?ID=" + id + "&type=" + type);
             Assert.Equal("application/pdf", r.Content.Headers.ContentType.MediaType);
             Assert.Equal("attachment; filename=" + name + "_" + quoteNo + ".pdf", string.Join("", r.Content.Headers.GetValues("Content-Disposition")));
             var (code, text) = PdfText(r.Content.ReadAsByteArrayAsync().Result);
@@ -56,8 +56,21 @@ public class LormerixTests
         Assert.Contains("for VAT at 20%.", Pdf("vat", "VAT"));
         string pack = Pdf("pack", "Pack");
         Assert.Contains("site@client.example", pack);
+        // downloads at the same time, each in its own session, each get their own PDF
+        var users = Enumerable.Range(0, 8).Select(_ => SignedIn).ToArray();
+        Parallel.For(0, 8, i => Assert.Contains(i % 2 == 0 ? "Total: 1,200.00" : "for VAT at 20%.", Pdf(i % 2 == 0 ? "quote" : "vat", i % 2 == 0 ? "Quote" : "VAT", users[i])));
         Assert.DoesNotContain("Total:", pack);
         Assert.DoesNotContain("%PDF", b.Page("LormerixPrint.aspx"));
+    }
+
+    [Fact]
+    public void Print_PackOfManyContactsGoesOnToMorePages()
+    {
+        int id = Job("bob@client.example", Enumerable.Range(1, 80).Select(i => "contact" + i + "@client.example").ToArray());
+        var (code, text) = PdfText(SignedIn.Get("LormerixPrint.aspx?ID=" + id + "&type=pack").Content.ReadAsByteArrayAsync().Result);
+        Assert.Equal(0, code);
+        Assert.Contains("contact80@client.example", text);
+        Assert.Contains("\f", text.TrimEnd('\f'));
     }
 
     static byte[] Attachment(string mail, string name) =>

@@ -108,6 +108,7 @@ public class PageTests
         string customers = b.Page("BSCustomers.aspx");
         Assert.Contains("webServicePath = 'http://127.0.0.1:8080/WebApi/Data.asmx';", customers);
         Assert.Contains("images/BSLogo.png", customers);
+        Assert.Contains(">Drivers</option>", b.Page("AssignGroups/" + site.PlainUserID));
         Assert.Contains("images/ClockmanLogoBig.png", b.Get("BSCustomers.aspx", "clockman.portal.example:8080").Content.ReadAsStringAsync().Result);
     }
 
@@ -140,6 +141,19 @@ public class PageTests
         html = b.Post(url, html, new() { ["lbAssignedGroups"] = drivers, ["btnRemove"] = "Remove" }).Content.ReadAsStringAsync().Result;
         Assert.Matches("name=\"lbAssignedGroups\"[^>]*>\\s*</select>", html);
         Assert.Contains("Drivers", html);
+        // Add and Remove with nothing selected change nothing
+        foreach (string button in new[] { "tbnAdd", "btnRemove" })
+        {
+            var r = b.Post(url, html, new() { [button] = button });
+            html = r.Content.ReadAsStringAsync().Result;
+            Assert.Equal(HttpStatusCode.OK, r.StatusCode);
+        }
+        Assert.Matches("name=\"lbAssignedGroups\"[^>]*>\\s*</select>", html);
+        // a user of another customer is not the admin's to change
+        int other = Convert.ToInt32(site.Scalar("bs_Base", "INSERT INTO tblBSCustomers (Name, DBName) VALUES ('Other', 'bsc_other'); INSERT INTO ctUser (CustomerID, Email) VALUES (SCOPE_IDENTITY(), 'someone@other.example'); SELECT SCOPE_IDENTITY()"));
+        html = b.Page("AssignGroups/" + other);
+        Assert.DoesNotContain("someone@other.example", html);
+        Assert.DoesNotContain("lbAssignedGroups", html);
         string refused = Browser.As(Plain).Page(url);
         Assert.Contains("You don\\'t have permissions required for this action.", refused);
         Assert.DoesNotContain("lbAssignedGroups", refused);

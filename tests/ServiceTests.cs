@@ -92,9 +92,14 @@ public class ServiceTests
     {
         string Error(params string[] form) => (string)Call("SaveData", new { moduleId = 1, formVars = Form(form) })["ErrorMessage"];
         Assert.Null(Error("ID", "1", "Name", "Paint wall", "Code", "P1"));
+        object rows = site.Scalar(site.Db, "SELECT COUNT(*) FROM c_Task");
         Assert.Equal("Task name is required.", Error("ID", "-1", "Name", ""));
         Assert.Equal("Max length of Task name is 20.", Error("ID", "-1", "Name", "A name far too long for it"));
         Assert.Equal("`P1` value is already used for Code.", Error("ID", "-1", "Name", "Again", "Code", "P1"));
+        Assert.Equal("Task name is required.", Error("ID", "2", "Name", ""));
+        // nothing is written when the record is not valid
+        Assert.Equal(rows, site.Scalar(site.Db, "SELECT COUNT(*) FROM c_Task"));
+        Assert.Equal("Fix door", site.Scalar(site.Db, "SELECT Name FROM c_Task WHERE ID = 2"));
     }
 
     [Fact]

@@ -20,9 +20,9 @@ namespace WebSite
                 else
                 {
                     int userID;
-                    if (int.TryParse(this.RouteData.Values["ID"].ToString(), out userID))
+                    BSDAL.ctUser user = int.TryParse(this.RouteData.Values["ID"].ToString(), out userID) ? new BSDAL.entities.ModuleDataLayer().GetUserByID(new hlDAL().ConStringBS, userID) : null;
+                    if (user != null && (hlLoggedUser.getInstance().IsBSAdmin || user.CustomerID == hlLoggedUser.getInstance().CustomerID))
                     {
-                        BSDAL.ctUser user = new BSDAL.entities.ModuleDataLayer().GetUserByID(new hlDAL().ConStringBS, userID);
                         litUserEmail.Text = user.Email;
 
                         Session.Add(string.Format("RP_SK_{0}", hlLoggedUser.getInstance().UserID), userID);
@@ -41,14 +41,20 @@ namespace WebSite
         protected void tbnAdd_Click(object sender, EventArgs e)
         {
             int userId = (int)System.Web.HttpContext.Current.Session[string.Format("RP_SK_{0}", hlLoggedUser.getInstance().UserID)];
-            new eGroup().UserAddGroup(new hlDAL().ConStringBS, userId, Int32.Parse(lbAvailableGroups.SelectedItem.Value.ToString()));
+            if (lbAvailableGroups.SelectedItem != null)
+            {
+                new eGroup().UserAddGroup(new hlDAL().ConStringBS, userId, Int32.Parse(lbAvailableGroups.SelectedItem.Value.ToString()));
+            }
             ReloadGroups();
         }
 
         protected void btnRemove_Click(object sender, EventArgs e)
         {
             int userId = (int)System.Web.HttpContext.Current.Session[string.Format("RP_SK_{0}", hlLoggedUser.getInstance().UserID)];
-            new eGroup().UserRemoveGroup(new hlDAL().ConStringBS, userId, Int32.Parse(lbAssignedGroups.SelectedItem.Value.ToString()));
+            if (lbAssignedGroups.SelectedItem != null)
+            {
+                new eGroup().UserRemoveGroup(new hlDAL().ConStringBS, userId, Int32.Parse(lbAssignedGroups.SelectedItem.Value.ToString()));
+            }
             ReloadGroups();
         }
 

@@ -27,7 +27,7 @@ namespace WebSite
         {
             PDFGenerator pdfGenerator = new PDFGenerator();
             string filename = "lormerix.pdf";
-            string path = Path.Combine(Server.MapPath("Download"), filename);
+            string path = Path.Combine(Server.MapPath("Download"), Guid.NewGuid().ToString("N") + "_" + filename);
             byte[] pdfBytes = null;
             if(type.Equals("quote", StringComparison.InvariantCultureIgnoreCase))
             {
@@ -46,7 +46,8 @@ namespace WebSite
             Response.ContentType = "application/pdf";
 
             Response.AppendHeader("Content-Disposition", string.Format("attachment; filename={0}", filename));
-            Response.TransmitFile(path);
+            Response.WriteFile(path, true);
+            File.Delete(path);
             Response.End();
         }
     }

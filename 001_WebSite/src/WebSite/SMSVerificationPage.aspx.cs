@@ -44,7 +44,7 @@ namespace WebSite
             string code = (Session["BSAVC" + username])?.ToString();
             DateTime codeValidOn = ((DateTime)Session["BSAVC" + username + "Valid"]);
 
-            if ((username).Equals("bsadmin@admin.example", StringComparison.InvariantCultureIgnoreCase) && code.Equals(txtVerificationCode.Text, StringComparison.CurrentCulture))
+            if ((username).Equals("bsadmin@admin.example", StringComparison.InvariantCultureIgnoreCase) && code.Equals(txtVerificationCode.Text, StringComparison.CurrentCulture) && codeValidOn >= DateTime.Now)
             {
                 FormsAuthentication.SetAuthCookie(username, true, ".bcCookie");
 

@@ -223,7 +223,7 @@ namespace WebSite
 
         public List<eGroup> GetUserUnassignedGroups(int userID)
         {
-            return Groups("SELECT g.ID, g.Name FROM tblGroup g WHERE g.CustomerID = @p1 AND g.ID NOT IN (SELECT GroupID FROM tblUserGroup WHERE UserID = @p0) ORDER BY g.Name", userID, hlLoggedUser.getInstance().CustomerID);
+            return Groups("SELECT g.ID, g.Name FROM tblGroup g WHERE g.CustomerID = (SELECT CustomerID FROM ctUser WHERE ID = @p0) AND g.ID NOT IN (SELECT GroupID FROM tblUserGroup WHERE UserID = @p0) ORDER BY g.Name", userID);
         }
 
         List<eGroup> Groups(string sql, params object[] args)

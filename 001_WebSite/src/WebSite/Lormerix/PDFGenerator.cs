@@ -114,6 +114,13 @@ namespace Lormerix.GeneratePDF
                 foreach (string line in lines)
                 {
                     double height = Math.Max(1, Math.Ceiling(gfx.MeasureString(line, font).Width / (page.Width.Point - 100))) * 15;
+                    if (y + height > page.Height.Point - 50)
+                    {
+                        // the line goes on a new page
+                        page = document.AddPage();
+                        text = new XTextFormatter(XGraphics.FromPdfPage(page));
+                        y = 50;
+                    }
                     text.DrawString(line, font, XBrushes.Black, new XRect(50, y, page.Width.Point - 100, height));
                     y += height;
                 }

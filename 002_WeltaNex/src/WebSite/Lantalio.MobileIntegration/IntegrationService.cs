@@ -440,8 +440,10 @@ namespace Lantalio.MobileIntegration
                         }
 
                         DBResponse dbr = new DBResponse { Processed = false };
+                        //a record that is not valid is not written
+                        bool isValid = errorMessages.Count == 0;
 
-                        if (isNewRecord && M.AccessLevel > 1)
+                        if (isValid && isNewRecord && M.AccessLevel > 1)
                         {
                             Log.InfoFormat("Insert row, data: {0}", JsonConvert.SerializeObject(MFs));
                             dbr = new hlDAL().CreateRow(U, M, MFs);
@@ -450,7 +452,7 @@ namespace Lantalio.MobileIntegration
                                 recordID = dbr.NewID;
                             }
                         }
-                        else if (M.AccessLevel > 2)
+                        else if (isValid && M.AccessLevel > 2)
                         {
                             Log.InfoFormat("Update row, data: {0}", JsonConvert.SerializeObject(MFs));
                             dbr = new hlDAL().UpdateRow(U, M, MFs);
@@ -460,7 +462,7 @@ namespace Lantalio.MobileIntegration
                             errorMessages.Add(hlLocalization.GetText("module_accesslevel_tolow", "This action require higher permissions!"));
                         }
 
-                        if (!dbr.Processed)
+                        if (isValid && !dbr.Processed)
                         {
                             errorMessages.Add(dbr.ErrorMessage);
                         }
@@ -632,7 +634,7 @@ namespace Lantalio.MobileIntegration
 
                 // Convert Base64 String to byte[]
                 byte[] imageBytes = Convert.FromBase64String(imageContent);
-                imageName = string.Format("{0}_{1}.{2}", DateTime.Now.ToString("ddMMyyhhmmss"), fileCounter + 1, imageFileType);
+                imageName = string.Format("{0}_{1}.{2}", DateTime.Now.ToString("ddMMyyhhmmss"), fileCounter + 1, Path.GetFileName(imageFileType));
 
                 if (imageBytes.Length == 0)
                 {
