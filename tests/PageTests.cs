@@ -136,13 +136,13 @@ public class PageTests
         string html = b.Page(url);
         Assert.Contains(Plain, html);
         string drivers = Regex.Match(html, "<option value=\"(\\d+)\">Drivers</option>").Groups[1].Value;
-        html = b.Post(url, html, new() { ["lbAvailableGroups"] = drivers, ["tbnAdd"] = "Add" }).Content.ReadAsStringAsync().Result;
+        html = b.Post(url, html, new() { ["lbAvailableGroups"] = drivers, ["btnAdd"] = "Add" }).Content.ReadAsStringAsync().Result;
         Assert.Matches("name=\"lbAssignedGroups\"[^>]*>\\s*<option value=\"" + drivers + "\">Drivers</option>\\s*</select>", html);
         html = b.Post(url, html, new() { ["lbAssignedGroups"] = drivers, ["btnRemove"] = "Remove" }).Content.ReadAsStringAsync().Result;
         Assert.Matches("name=\"lbAssignedGroups\"[^>]*>\\s*</select>", html);
         Assert.Contains("Drivers", html);
         // Add and Remove with nothing selected change nothing
-        foreach (string button in new[] { "tbnAdd", "btnRemove" })
+        foreach (string button in new[] { "btnAdd", "btnRemove" })
         {
             var r = b.Post(url, html, new() { [button] = button });
             html = r.Content.ReadAsStringAsync().Result;

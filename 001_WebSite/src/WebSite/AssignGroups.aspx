@@ -11,7 +11,7 @@
             <asp:Button ID="btnRemove" runat="server" Text="Remove" OnClick="btnRemove_Click" />
             <h2>Available</h2>
             <asp:ListBox ID="lbAvailableGroups" runat="server" DataTextField="Name" DataValueField="ID" Rows="8" />
-            <asp:Button ID="tbnAdd" runat="server" Text="Add" OnClick="tbnAdd_Click" />
+            <asp:Button ID="btnAdd" runat="server" Text="Add" OnClick="btnAdd_Click" />
         </asp:Panel>
     </form>
 </body>

@@ -7,7 +7,7 @@ namespace WebSite
         protected global::System.Web.UI.WebControls.Panel plContent;
         protected global::System.Web.UI.WebControls.Literal litUserEmail;
         protected global::System.Web.UI.WebControls.ListBox lbAssignedGroups;
-        protected global::System.Web.UI.WebControls.Button tbnAdd;
+        protected global::System.Web.UI.WebControls.Button btnAdd;
         protected global::System.Web.UI.WebControls.ListBox lbAvailableGroups;
         protected global::System.Web.UI.WebControls.Button btnRemove;
     }
