@@ -38,12 +38,12 @@ namespace WebSite
             }
         }
 
-        protected void tbnAdd_Click(object sender, EventArgs e)
+        protected void btnAdd_Click(object sender, EventArgs e)
         {
             int userId = (int)System.Web.HttpContext.Current.Session[string.Format("RP_SK_{0}", hlLoggedUser.getInstance().UserID)];
             if (lbAvailableGroups.SelectedItem != null)
             {
-                new eGroup().UserAddGroup(new hlDAL().ConStringBS, userId, Int32.Parse(lbAvailableGroups.SelectedItem.Value.ToString()));
+                new eGroup().UserAddGroup(new hlDAL().ConStringBS, userId, Int32.Parse(lbAvailableGroups.SelectedItem.Value));
             }
             ReloadGroups();
         }
@@ -53,7 +53,7 @@ namespace WebSite
             int userId = (int)System.Web.HttpContext.Current.Session[string.Format("RP_SK_{0}", hlLoggedUser.getInstance().UserID)];
             if (lbAssignedGroups.SelectedItem != null)
             {
-                new eGroup().UserRemoveGroup(new hlDAL().ConStringBS, userId, Int32.Parse(lbAssignedGroups.SelectedItem.Value.ToString()));
+                new eGroup().UserRemoveGroup(new hlDAL().ConStringBS, userId, Int32.Parse(lbAssignedGroups.SelectedItem.Value));
             }
             ReloadGroups();
         }
@@ -61,7 +61,6 @@ namespace WebSite
         protected void ReloadGroups()
         {
             int userId = (int)System.Web.HttpContext.Current.Session[string.Format("RP_SK_{0}", hlLoggedUser.getInstance().UserID)];
-            var loggedUser = hlLoggedUser.getInstance();
             lbAssignedGroups.DataSource = new hlDAL().GetUserAssignedGroups(userId);
             lbAssignedGroups.DataBind();
 

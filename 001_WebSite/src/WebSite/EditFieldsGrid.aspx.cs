@@ -36,7 +36,7 @@ namespace WebSite
                 sb.Append("<table class=\"table table-first-column-number\"><thead><tr><th></td><th>#Field Name</th><th>Show In Grid</th><th>Change Order</th></tr></thead><tbody>");
                 List<eModuleField> moduleFields = new hlDAL().GetModuleFields(hlLoggedUser.getInstance(), module);
 
-                moduleFields = moduleFields.FindAll((f) => f.FieldName != "ID").ToList();
+                moduleFields = moduleFields.FindAll((f) => f.FieldName != "ID");
 
                 int rowCounter = 1;
                 foreach (var field in moduleFields)

@@ -26,9 +26,6 @@ namespace WebSite
 
                     string filterDataText = string.Empty;
                     string table = string.Empty;
-                    string footer = string.Empty;
-
-                    filterDataText = "Empty";
 
                     table = new hlDAL().LoadPDFExport(reportData.sortField, reportData.sortOrder, reportData.filterData, module, out filterDataText);
 

@@ -40,11 +40,11 @@ namespace WebSite
 
         protected void btnVerify_Click(object sender, EventArgs e)
         {
-            string username = (Session["BSAVCUN"])?.ToString();
-            string code = (Session["BSAVC" + username])?.ToString();
-            DateTime codeValidOn = ((DateTime)Session["BSAVC" + username + "Valid"]);
+            string username = Session["BSAVCUN"]?.ToString();
+            string code = Session["BSAVC" + username]?.ToString();
+            DateTime codeValidOn = (DateTime)Session["BSAVC" + username + "Valid"];
 
-            if ((username).Equals("bsadmin@admin.example", StringComparison.InvariantCultureIgnoreCase) && code.Equals(txtVerificationCode.Text, StringComparison.CurrentCulture) && codeValidOn >= DateTime.Now)
+            if (username.Equals("bsadmin@admin.example", StringComparison.InvariantCultureIgnoreCase) && code.Equals(txtVerificationCode.Text, StringComparison.CurrentCulture) && codeValidOn >= DateTime.Now)
             {
                 FormsAuthentication.SetAuthCookie(username, true, ".bcCookie");
 

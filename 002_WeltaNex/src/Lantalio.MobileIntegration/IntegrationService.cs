@@ -230,7 +230,7 @@ namespace Lantalio.MobileIntegration
             return D;
         }
         
-        public ServiceResponse DeleteData(string email, string username, string pass, int moduleId, int rowId)
+        public ServiceResponse DeleteData(string email, string username, string pass, int moduleId, int recordId)
         {
             XmlConfigurator.Configure();
             ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
@@ -248,8 +248,7 @@ namespace Lantalio.MobileIntegration
                 List<string> errorMessages = new List<string>();
                 if (M != null && M.ModuleTable != null && M.ModuleTable.Length > 0)
                 {
-                    DBResponse dbr = new DBResponse { Processed = false };
-                    dbr = new hlDAL().DeleteRow(M, U, rowId);
+                    DBResponse dbr = new hlDAL().DeleteRow(M, U, recordId);
 
                     if (!dbr.Processed)
                     {
@@ -397,7 +396,7 @@ namespace Lantalio.MobileIntegration
                                         context.Imports.AddType(typeof(Math));
 
                                         DateTime start = DateTime.Parse(MFs.Find(sfield => sfield.FieldName.Equals(expressionFields[0])).DetailValue);
-                                        DateTime end = DateTime.Parse(MFs.Find(sfield => sfield.FieldName.Equals(expressionFields[1])).DetailValue); ;
+                                        DateTime end = DateTime.Parse(MFs.Find(sfield => sfield.FieldName.Equals(expressionFields[1])).DetailValue);
                                         //end time before start time means it is on the next day
                                         if (start > end)
                                         {
@@ -527,10 +526,9 @@ namespace Lantalio.MobileIntegration
                     return new ServiceResponse { ErrorMessage = "Customer was not authorized", Processed = false };
                 }
 
-                DateTime processedOnParsed = DateTime.Now;
-                CultureInfo enUSCulture = CultureInfo.InvariantCulture;
+                DateTime processedOnParsed;
                 
-                if (DateTime.TryParseExact(processedOn, processedOnFormat, enUSCulture, DateTimeStyles.None, out processedOnParsed))
+                if (DateTime.TryParseExact(processedOn, processedOnFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out processedOnParsed))
                 {
                     string columnPrefix = new string(prefix.Where(char.IsLetterOrDigit).ToArray());
                     string sql = "UPDATE " + tblC.DBName + ".dbo.c_Job SET " + columnPrefix + "_Latitude = {1}, " + columnPrefix + "_Longitude = {2}, " + columnPrefix + "_DateTime = {3} WHERE ID = {0}";
